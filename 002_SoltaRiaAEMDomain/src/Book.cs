@@ -505,7 +505,7 @@ namespace SoltaRia.AEM.Domain
             DateTime maxDate = new DateTime(1753, 01, 01);
             DateTime minDate = new DateTime(9999, 12, 31);
             if ((value < maxDate) || (value > minDate))
-                return new System.ComponentModel.DataAnnotations.ValidationResult(string.Format(System.Globalization.CultureInfo.CurrentCulture, "ValueMustBeBetween", value, maxDate, minDate));
+                return new System.ComponentModel.DataAnnotations.ValidationResult(string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.Strings.ValueMustBeBetween, value, maxDate, minDate));
             else
                 return System.ComponentModel.DataAnnotations.ValidationResult.Success;
         }

@@ -36,6 +36,7 @@ namespace SoltaRia.AEM.Domain
         public Drive()
         {
             DriveId = Guid.NewGuid();
+            PropertyChanged += Drive_PropertyChanged;
         }
         #endregion
 

@@ -394,6 +394,15 @@ namespace SoltaRia.AEM.Domain
             return current + item.ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Keeps the digits of the text in order, with the check characters x, X and the Cyrillic
+        /// Х; "0-8044-2957-X" gives "080442957X".
+        /// </summary>
+        public static string GetDigitFromString(string text)
+        {
+            return text.Where(c => char.IsDigit(c) || c == 'x' || c == 'X' || c == 'Х').Aggregate(string.Empty, AppendChar);
+        }
+
         #endregion
     }
 }

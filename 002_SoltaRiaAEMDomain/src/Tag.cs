@@ -43,7 +43,7 @@ namespace SoltaRia.AEM.Domain
 
 
         [Display(Name = "Name")]
-        [Required(ErrorMessageResourceType = typeof(Strings), ErrorMessageResourceName = "AuthorMandatory")]
+        [Required(ErrorMessageResourceType = typeof(Strings), ErrorMessageResourceName = "TagMandatory")]
         [StringLength(255, ErrorMessageResourceType = typeof(Strings), ErrorMessageResourceName = "FieldMaxLenght")]
         public string Name
         {
