@@ -9,7 +9,7 @@ using AmazonHelper.Properties;
 namespace AmazonHelper
 {
     /// <summary>
-    /// Base for the Amazon plug-ins. It runs a product search, turns each item into a WebBook and
+    /// Base for the Amazon plug-ins. It runs a product search, turns each item into a BaseBookInfo and
     /// can enrich it from store pages. Derived classes supply Name and Site.
     /// </summary>
     public abstract class AmazonBase : IPluginBase
@@ -70,11 +70,11 @@ namespace AmazonHelper
         /// <summary>
         /// Результат поиска в формате BaseBookInfo
         /// </summary>
-        private readonly List<WebBook> listBaseBookInfos = new List<WebBook>();
+        private readonly List<BaseBookInfo> listBaseBookInfos = new List<BaseBookInfo>();
         /// <summary>
         /// Результат поиска в формате BaseBookInfo
         /// </summary>
-        public List<WebBook> Results
+        public List<BaseBookInfo> Results
         {
             get { return listBaseBookInfos; }
         }
@@ -186,7 +186,7 @@ namespace AmazonHelper
         /// </summary>
         private void ItemToBaseBookInfo(Item item)
         {
-            WebBook res = ConvertToBaseBookInfo(item);
+            BaseBookInfo res = ConvertToBaseBookInfo(item);
             if (IsAdvancedSearch)
             {
                 // The format has only {0}, so the extra argument 1 is ignored.
@@ -223,14 +223,14 @@ namespace AmazonHelper
             {
                 // Tags and authors are requested with the item's ISBN, which fills the ASIN slot
                 // of each URL.
-                foreach (string tag in SearchTags(res.ISBN))
+                foreach (string tag in SearchTags(res.ISBN10))
                 {
                     res.Tags.Add(tag);
                 }
             }
             if (IsSearchAuthors)
             {
-                var authorsInfo = SearchAuthors(res.ISBN);
+                var authorsInfo = SearchAuthors(res.ISBN10);
                 // An empty result keeps the authors taken from ItemAttributes instead of clearing
                 // them.
                 if (authorsInfo.Count > 0)
@@ -246,19 +246,19 @@ namespace AmazonHelper
         }
 
         /// <summary>
-        /// Maps a service item onto a WebBook. The only network access is the thumbnail download.
+        /// Maps a service item onto a BaseBookInfo. The only network access is the thumbnail download.
         /// It is static so AmazonSimilar can reuse it, and without ItemAttributes every text field
         /// stays unset.
         /// </summary>
-        public static WebBook ConvertToBaseBookInfo(Item item)
+        public static BaseBookInfo ConvertToBaseBookInfo(Item item)
         {
-            var res = new WebBook();
+            var res = new BaseBookInfo();
 
             if (item.ItemAttributes != null)
             {
                 res.Title = item.ItemAttributes.Title;
                 res.Edition = item.ItemAttributes.Edition;
-                res.ISBN = item.ItemAttributes.ISBN;
+                res.ISBN10 = item.ItemAttributes.ISBN;
                 res.NumberOfPages = item.ItemAttributes.NumberOfPages;
                 string pub = item.ItemAttributes.Publisher;
                 // Manufacturer stands in when Publisher is null or empty.

@@ -67,6 +67,33 @@ namespace SoltaRia.AEM.Domain
     }
 
     /// <summary>
+    /// A metadata plug-in as the program loads it: it searches one site and fills Results.
+    /// </summary>
+    public interface IPluginBase
+    {
+        string Name { get; }
+        string Site { get; }
+        byte[] Icon { get; }
+        bool IsChecked { get; set; }
+        string Key { get; set; }
+
+        /// <summary>
+        /// 1-based page of results that Searching asks for.
+        /// </summary>
+        int ItemPage { get; set; }
+        int TotalBaseBookInfos { get; }
+        int TotalPages { get; }
+        List<BaseBookInfo> Results { get; }
+        void Searching(string searchquery);
+
+        bool IsAdvancedSearch { get; set; }
+        bool IsJumbo { get; set; }
+        bool IsGetSubjects { get; set; }
+        bool IsGetTags { get; set; }
+        bool IsSearchAuthors { get; set; }
+    }
+
+    /// <summary>
     /// A folder node on a storage drive; DriveId ties the node to its drive and ChildItems nests
     /// subfolders into a tree.
     /// </summary>
