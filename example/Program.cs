@@ -164,10 +164,11 @@ namespace Example
                 var drive = library.Drives.FirstOrDefault(d => d.Letter == letter) ?? new Drive { Letter = letter, Name = Path.GetFileName(Path.GetDirectoryName(path)) };
                 var author = library.Authors.FirstOrDefault(a => a.Name == authorName) ?? new Author { Name = authorName };
                 var book = new Book { Title = title, BookFull = new BookFull() };
-                if (ISBN.CheckISBN13(isbn))
-                    book.ISBN13 = isbn.Replace("-", string.Empty).Replace(" ", string.Empty);
+                var number = isbn.Replace("-", string.Empty).Replace(" ", string.Empty);
+                if (ISBN.CheckISBN13(number))
+                    book.ISBN13 = number;
                 else
-                    book.ISBN10 = isbn.Replace("-", string.Empty).Replace(" ", string.Empty);
+                    book.ISBN10 = number;
                 book.Authors.Add(author);
                 var bookFile = new BookFile { Drive = drive, Size = File.Exists(path) ? new FileInfo(path).Length : (long?)null };
                 bookFile.SetPath(path);

@@ -10,13 +10,6 @@ namespace AEM.Tests
 {
     public class BookTests
     {
-        static List<string> Raised(System.ComponentModel.INotifyPropertyChanged model)
-        {
-            var names = new List<string>();
-            model.PropertyChanged += (s, e) => names.Add(e.PropertyName);
-            return names;
-        }
-
         [Fact]
         public void BookKeepsItsPartsInStep()
         {
@@ -26,7 +19,7 @@ namespace AEM.Tests
             Assert.Equal(string.Empty, book.TOC);
             Assert.Null(book.BookFull);
 
-            var raised = Raised(book);
+            var raised = EntityTests.Raised(book);
             book.ISBN10 = "0306406152";
             Assert.Equal("9780306406157", book.ISBN13);
             book.ISBN13 = "9781558608320";

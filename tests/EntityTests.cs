@@ -11,7 +11,7 @@ namespace AEM.Tests
 {
     public class EntityTests
     {
-        static List<string> Raised(INotifyPropertyChanged model)
+        internal static List<string> Raised(INotifyPropertyChanged model)
         {
             var names = new List<string>();
             model.PropertyChanged += (s, e) => names.Add(e.PropertyName);
