@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data.Common;
 using System.Data.Entity;
+using System.Data.Entity.Validation;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -37,7 +38,7 @@ namespace Example
                     foreach (var book in library.Books.OrderBy(b => b.Title))
                         Print(book);
             else if (command == "add" && args.Length == 6)
-                Add(args[1], args[2], args[3], args[4], args[5]);
+                return Add(args[1], args[2], args[3], args[4], args[5]);
             else if (command == "isbn" && args.Length == 2)
                 Isbn(args[1]);
             else
@@ -155,7 +156,7 @@ namespace Example
             return new BookLibraryEntities("Data Source=" + file + ";Max Database Size=2000");
         }
 
-        private static void Add(string file, string title, string isbn, string authorName, string path)
+        private static int Add(string file, string title, string isbn, string authorName, string path)
         {
             path = Path.GetFullPath(path);
             using (var library = Open(file))
@@ -174,9 +175,20 @@ namespace Example
                 bookFile.SetPath(path);
                 book.BookFiles.Add(bookFile);
                 library.Books.Add(book);
-                library.SaveChanges();
+                try
+                {
+                    library.SaveChanges();
+                }
+                catch (DbEntityValidationException e)
+                {
+                    // The library's own messages, as the catalogue program shows them to its user.
+                    foreach (var error in e.EntityValidationErrors.SelectMany(r => r.ValidationErrors))
+                        Console.Error.WriteLine(error.ErrorMessage);
+                    return 1;
+                }
                 Print(book);
             }
+            return 0;
         }
 
         private static void Isbn(string text)
