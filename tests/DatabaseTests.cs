@@ -92,6 +92,27 @@ namespace AEM.Tests
                 db.Open();
                 Assert.Equal(2L, Execute(db, "SELECT COUNT(*) FROM __MigrationHistory"));
             }
+
+            // Rolling back below AEM5 puts each book's file back into the old columns.
+            new System.Data.Entity.Migrations.DbMigrator(new System.Data.Entity.Migrations.DbMigrationsConfiguration<BookLibraryEntities>
+            {
+                MigrationsAssembly = typeof(BookLibraryEntities).Assembly,
+                MigrationsNamespace = "SoltaRia.AEM.Domain.Migrations",
+                ContextKey = "SoltaRia.AEM.Domain.Migrations.Configuration",
+                TargetDatabase = new System.Data.Entity.Infrastructure.DbConnectionInfo(connection, "System.Data.SqlServerCe.4.0")
+            }).Update("Initial");
+            using (var db = new SQLiteConnection(connection))
+            {
+                db.Open();
+                Assert.Equal(1L, Execute(db, "SELECT COUNT(*) FROM [Book] WHERE [Location] = @p0 AND [Size] = @p1 AND [MD5] = @p2 AND [DriveIdLocation] = @p3",
+                    "shelf/old.pdf", 1234L, "0123456789abcdef0123456789abcdef", driveId));
+                foreach (var column in new[] { "Foreground", "Background", "Version" })
+                    Assert.True(HasColumn(db, "Book", column));
+                Assert.False(HasColumn(db, "Book", "LCCN"));
+                Assert.Equal(0L, Execute(db, "SELECT COUNT(*) FROM sqlite_master WHERE name = 'BookFile'"));
+            }
+            using (var context = new BookLibraryEntities(connection))
+                Assert.Equal("shelf/old.pdf", context.BookFiles.Single().Path);
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace AEM.Tests
             Assert.Equal("080442957X", ISBN.GetDigitFromString("0-8044-2957-X"));
             Assert.Equal("1x2Х", ISBN.GetDigitFromString("a1 x-2Хz"));
             Assert.Empty(ISBN.GetISBN13sFromText(null, true));
-            Assert.Null(ISBN.GetISBN13fromText("no number here", false));
+            Assert.Equal(string.Empty, ISBN.GetISBN13fromText("no number here", false));
         }
     }
 }

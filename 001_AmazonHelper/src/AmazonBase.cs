@@ -41,8 +41,8 @@ namespace AmazonHelper
         public string RegCategory = @"<h2>Look for Similar Items by Category</h2>(.*?)</div>";
 
         /// <summary>
-        /// Set only when an item fails to convert, and never cleared between items or searches.
-        /// ItemToBaseBookInfo copies it onto each book it adds.
+        /// Set only when an item fails to convert, and cleared before each item, so that
+        /// ItemToBaseBookInfo copies no earlier item's message onto the book it adds.
         /// </summary>
         private string Exception { get; set; }
         
@@ -171,6 +171,7 @@ namespace AmazonHelper
                 // item is not added.
                 try
                 {
+                    Exception = null;
                     ItemToBaseBookInfo(item);
                 }
                 catch (Exception ex)

@@ -332,7 +332,7 @@ namespace SoltaRia.AEM.Domain
         public static string GetISBN13fromText(string text, bool isOnlyDigit)
         {
             var lst = GetISBN13sFromText(text, isOnlyDigit);
-            return lst == null ? string.Empty : lst.FirstOrDefault();
+            return lst == null ? string.Empty : lst.FirstOrDefault() ?? string.Empty;
         }
         public static IEnumerable<string> GetISBN13sFromText(string text, bool isOnlyDigit)
         {

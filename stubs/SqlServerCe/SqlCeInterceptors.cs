@@ -1,5 +1,5 @@
-// Stand-in for what SQL Server Compact 4.0 does on its own and SQLite does not: dropping a named
-// constraint, and enforcing foreign keys on every connection.
+// Stand-in for what SQL Server Compact 4.0 does on its own and SQLite does not: adding and dropping
+// a named constraint, and enforcing foreign keys on every connection.
 using System.Data;
 using System.Data.Common;
 using System.Data.Entity.Infrastructure.Interception;
@@ -9,21 +9,26 @@ namespace SqlServerCe
 {
     /// <summary>
     /// Carries out ALTER TABLE [T] DROP CONSTRAINT [C] by cutting the constraint out of the table's
-    /// stored definition (SQLite's writable_schema route).
+    /// stored definition, and ALTER TABLE [T] ADD CONSTRAINT ... by adding it at the end (SQLite's
+    /// writable_schema route).
     /// </summary>
     public class DropConstraintInterceptor : IDbCommandInterceptor
     {
         private static readonly Regex DropConstraint = new Regex(@"^\s*ALTER\s+TABLE\s+\[?(\w+)\]?\s+DROP\s+CONSTRAINT\s+\[?(\w+)\]?\s*;?\s*$", RegexOptions.IgnoreCase);
+        private static readonly Regex AddConstraint = new Regex(@"^\s*ALTER\s+TABLE\s+\[?(\w+)\]?\s+ADD\s+(CONSTRAINT\s.*?)\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         public void NonQueryExecuting(DbCommand command, DbCommandInterceptionContext<int> interceptionContext)
         {
             var match = DropConstraint.Match(command.CommandText);
-            if (!match.Success)
+            var add = AddConstraint.Match(command.CommandText);
+            if (!match.Success && !add.Success)
                 return;
-            var table = match.Groups[1].Value;
+            var table = (match.Success ? match : add).Groups[1].Value;
             var definition = (string)Execute(command, "SELECT sql FROM sqlite_master WHERE type = 'table' AND name = @p0", table);
-            // The constraint runs from its name to the next comma outside brackets, or to the end.
-            var cut = Regex.Replace(definition, @",\s*CONSTRAINT\s+\[?" + Regex.Escape(match.Groups[2].Value) + @"\]?\s+(\([^)]*\)|[^,()])*", string.Empty, RegexOptions.IgnoreCase);
+            // An added constraint goes last; a dropped one runs from its name to the next comma
+            // outside brackets, or to the end.
+            var cut = add.Success ? definition.Substring(0, definition.LastIndexOf(')')) + ", " + add.Groups[2].Value + ")"
+                : Regex.Replace(definition, @",\s*CONSTRAINT\s+\[?" + Regex.Escape(match.Groups[2].Value) + @"\]?\s+(\([^)]*\)|[^,()])*", string.Empty, RegexOptions.IgnoreCase);
             var version = (long)Execute(command, "PRAGMA schema_version");
             Execute(command, "PRAGMA writable_schema = ON");
             Execute(command, "UPDATE sqlite_master SET sql = @p0 WHERE type = 'table' AND name = @p1", cut, table);

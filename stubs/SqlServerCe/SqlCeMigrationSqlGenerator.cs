@@ -17,17 +17,18 @@ namespace SqlServerCe
         {
             var operations = migrationOperations.ToList();
             var created = operations.OfType<CreateTableOperation>().Select(t => t.Name).ToList();
+            var dropped = operations.OfType<DropTableOperation>().Select(t => t.Name).ToList();
             var statements = new List<MigrationStatement>();
             foreach (var operation in operations)
             {
-                var sql = Generate(operation, operations, created, providerManifestToken);
+                var sql = Generate(operation, operations, created, dropped, providerManifestToken);
                 if (sql != null)
                     statements.Add(new MigrationStatement { Sql = sql, SuppressTransaction = operation is SqlOperation && ((SqlOperation)operation).SuppressTransaction });
             }
             return statements;
         }
 
-        private string Generate(MigrationOperation operation, List<MigrationOperation> operations, List<string> created, string token)
+        private string Generate(MigrationOperation operation, List<MigrationOperation> operations, List<string> created, List<string> dropped, string token)
         {
             var createTable = operation as CreateTableOperation;
             if (createTable != null)
@@ -37,13 +38,23 @@ namespace SqlServerCe
                 if (createTable.PrimaryKey != null)
                     parts.Add(string.Format("CONSTRAINT {0} PRIMARY KEY ({1})", Quote(createTable.PrimaryKey.Name), Columns(createTable.PrimaryKey.Columns)));
                 foreach (var key in operations.OfType<AddForeignKeyOperation>().Where(k => k.DependentTable == createTable.Name))
-                    parts.Add(string.Format("CONSTRAINT {0} FOREIGN KEY ({1}) REFERENCES {2} ({3}){4}", Quote(key.Name), Columns(key.DependentColumns),
-                        Table(key.PrincipalTable), Columns(key.PrincipalColumns), key.CascadeDelete ? " ON DELETE CASCADE" : string.Empty));
+                    parts.Add(ForeignKey(key));
                 return string.Format("CREATE TABLE {0} ({1})", Table(createTable.Name), string.Join(", ", parts));
             }
             var foreignKey = operation as AddForeignKeyOperation;
-            if (foreignKey != null && created.Contains(foreignKey.DependentTable))
+            if (foreignKey != null)
+                // That of an existing table is added by the DropConstraintInterceptor.
+                return created.Contains(foreignKey.DependentTable) ? null : string.Format("ALTER TABLE {0} ADD {1}", Table(foreignKey.DependentTable), ForeignKey(foreignKey));
+            // A table's foreign keys and indexes go with the table.
+            var dropForeignKey = operation as DropForeignKeyOperation;
+            if (dropForeignKey != null && dropped.Contains(dropForeignKey.DependentTable))
                 return null;
+            var dropIndex = operation as DropIndexOperation;
+            if (dropIndex != null && dropped.Contains(dropIndex.Table))
+                return null;
+            var dropTable = operation as DropTableOperation;
+            if (dropTable != null)
+                return string.Format("DROP TABLE {0}", Table(dropTable.Name));
             var addColumn = operation as AddColumnOperation;
             if (addColumn != null)
                 return string.Format("ALTER TABLE {0} ADD COLUMN {1}", Table(addColumn.Table), Column(addColumn.Column));
@@ -90,6 +101,12 @@ namespace SqlServerCe
             if (value is string)
                 return "'" + ((string)value).Replace("'", "''") + "'";
             return Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        private static string ForeignKey(AddForeignKeyOperation key)
+        {
+            return string.Format("CONSTRAINT {0} FOREIGN KEY ({1}) REFERENCES {2} ({3}){4}", Quote(key.Name), Columns(key.DependentColumns),
+                Table(key.PrincipalTable), Columns(key.PrincipalColumns), key.CascadeDelete ? " ON DELETE CASCADE" : string.Empty);
         }
 
         private static string Column(ColumnModel column)

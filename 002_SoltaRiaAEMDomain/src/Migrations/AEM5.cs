@@ -48,10 +48,22 @@ namespace SoltaRia.AEM.Domain.Migrations
         }
         
         /// <summary>
-        /// Removes only what Up added. The Book columns dropped by Up are not re-created here.
+        /// Re-creates the Book columns dropped by Up and moves each book's file back into them,
+        /// then removes what Up added.
         /// </summary>
         public override void Down()
         {
+            AddColumn("dbo.Book", "Version", c => c.Int());
+            AddColumn("dbo.Book", "Background", c => c.String(maxLength: 50));
+            AddColumn("dbo.Book", "Foreground", c => c.String(maxLength: 50));
+            AddColumn("dbo.Book", "Size", c => c.Long());
+            AddColumn("dbo.Book", "MD5", c => c.String(maxLength: 32));
+            AddColumn("dbo.Book", "Location", c => c.String());
+            AddColumn("dbo.Book", "DriveIdLocation", c => c.Guid());
+            AddForeignKey("dbo.Book", "DriveIdLocation", "dbo.Drive", "DriveId", name: "BookLocationDrive");
+            // Must run before the BookFile table is dropped below. A book with several files keeps
+            // one of them.
+            Sql(@"UPDATE [Book] SET [Location] = (SELECT [Path] FROM [BookFile] WHERE [BookFile].[BookId] = [Book].[BookId]), [Size] = (SELECT [Size] FROM [BookFile] WHERE [BookFile].[BookId] = [Book].[BookId]), [MD5] = (SELECT [MD5] FROM [BookFile] WHERE [BookFile].[BookId] = [Book].[BookId]), [DriveIdLocation] = (SELECT [DriveId] FROM [BookFile] WHERE [BookFile].[BookId] = [Book].[BookId]);");
             DropColumn("dbo.Book", "Dewey");
             DropColumn("dbo.Book", "LcCall");
             DropColumn("dbo.Book", "LCCN");
