@@ -19,16 +19,16 @@ namespace SqlServerCe
 
         public void NonQueryExecuting(DbCommand command, DbCommandInterceptionContext<int> interceptionContext)
         {
-            var match = DropConstraint.Match(command.CommandText);
+            var drop = DropConstraint.Match(command.CommandText);
             var add = AddConstraint.Match(command.CommandText);
-            if (!match.Success && !add.Success)
+            if (!drop.Success && !add.Success)
                 return;
-            var table = (match.Success ? match : add).Groups[1].Value;
+            var table = (drop.Success ? drop : add).Groups[1].Value;
             var definition = (string)Execute(command, "SELECT sql FROM sqlite_master WHERE type = 'table' AND name = @p0", table);
             // An added constraint goes last; a dropped one runs from its name to the next comma
             // outside brackets, or to the end.
             var cut = add.Success ? definition.Substring(0, definition.LastIndexOf(')')) + ", " + add.Groups[2].Value + ")"
-                : Regex.Replace(definition, @",\s*CONSTRAINT\s+\[?" + Regex.Escape(match.Groups[2].Value) + @"\]?\s+(\([^)]*\)|[^,()])*", string.Empty, RegexOptions.IgnoreCase);
+                : Regex.Replace(definition, @",\s*CONSTRAINT\s+\[?" + Regex.Escape(drop.Groups[2].Value) + @"\]?\s+(\([^)]*\)|[^,()])*", string.Empty, RegexOptions.IgnoreCase);
             var version = (long)Execute(command, "PRAGMA schema_version");
             Execute(command, "PRAGMA writable_schema = ON");
             Execute(command, "UPDATE sqlite_master SET sql = @p0 WHERE type = 'table' AND name = @p1", cut, table);
