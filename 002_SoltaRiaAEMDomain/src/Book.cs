@@ -502,10 +502,10 @@ namespace SoltaRia.AEM.Domain
         {
             // The accepted range runs from 1 Jan 1753 to 31 Dec 9999, the range SQL Server's
             // datetime type can store.
-            DateTime maxDate = new DateTime(1753, 01, 01);
-            DateTime minDate = new DateTime(9999, 12, 31);
-            if ((value < maxDate) || (value > minDate))
-                return new System.ComponentModel.DataAnnotations.ValidationResult(string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.Strings.ValueMustBeBetween, value, maxDate, minDate));
+            DateTime minDate = new DateTime(1753, 01, 01);
+            DateTime maxDate = new DateTime(9999, 12, 31);
+            if ((value < minDate) || (value > maxDate))
+                return new System.ComponentModel.DataAnnotations.ValidationResult(string.Format(System.Globalization.CultureInfo.CurrentCulture, Resources.Strings.ValueMustBeBetween, value, minDate, maxDate));
             else
                 return System.ComponentModel.DataAnnotations.ValidationResult.Success;
         }
@@ -989,9 +989,9 @@ namespace SoltaRia.AEM.Domain
         /// <summary>
         /// This exposes base.ValidateProperty for an arbitrary value and member name.
         /// </summary>
-        public bool Validate(object value, string memeberName)
+        public bool Validate(object value, string memberName)
         {
-            return base.ValidateProperty(value, memeberName);
+            return base.ValidateProperty(value, memberName);
         }
         
 

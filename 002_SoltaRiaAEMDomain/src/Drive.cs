@@ -16,7 +16,7 @@ namespace SoltaRia.AEM.Domain
     public class Drive : ValidatableModel, IFormattable
     {
 
-        #region Fiels
+        #region Fields
 
         private Guid driveId;
 
