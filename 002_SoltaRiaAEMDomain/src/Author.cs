@@ -109,12 +109,10 @@ namespace SoltaRia.AEM.Domain
         /// </summary>
         public static string ViseVersa(string name)
         {
-            string tName = name;
-
-            if (!string.IsNullOrEmpty(tName))
+            if (!string.IsNullOrEmpty(name))
             {
-                string[] authorFnLn = tName.Split(new[] { ',' });
-                return authorFnLn.Length > 1 ? string.Format("{0} {1}", authorFnLn[1].Trim(), authorFnLn[0].Trim()) : tName;
+                string[] authorFnLn = name.Split(new[] { ',' });
+                return authorFnLn.Length > 1 ? string.Format("{0} {1}", authorFnLn[1].Trim(), authorFnLn[0].Trim()) : name;
             }
             return string.Empty;
         }

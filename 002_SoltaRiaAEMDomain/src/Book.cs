@@ -651,7 +651,7 @@ namespace SoltaRia.AEM.Domain
                 if (BookFiles.Any())
                 {
                     // Files with no Size are left out of the sum. With no files the total is 0.
-                    size = BookFiles.Where(book => book.Size.HasValue).Sum(book => book.Size.Value);
+                    size = BookFiles.Where(bf => bf.Size.HasValue).Sum(bf => bf.Size.Value);
                 }               
 
                 return size;

@@ -43,9 +43,8 @@ namespace SoltaRia.AEM.Domain
                     var newpath = Path.ChangeExtension(this.Database.Connection.DataSource, ".backup.sdf");
                     File.Copy(this.Database.Connection.DataSource, newpath, true);
                 }
-                catch (Exception exc)
+                catch (Exception)
                 {
-                    var s = exc.Message;
                 }
             }
             // Migrations run when the model does not match or could not be checked, always against

@@ -109,9 +109,8 @@ namespace SoltaRia.AEM.Domain
                 }
                 return false;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var s = e.Message;
                 return false;
             }
         }
@@ -178,9 +177,8 @@ namespace SoltaRia.AEM.Domain
                 }
                 return false;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var s = e.Message;
                 return false;
             }
         }
@@ -235,9 +233,8 @@ namespace SoltaRia.AEM.Domain
                 }
                 return res + last;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var s = e.Message;
                 return string.Empty;
             }
         }
@@ -298,9 +295,8 @@ namespace SoltaRia.AEM.Domain
 
                 return res;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var s = e.Message;
                 return string.Empty;
             }
         }
@@ -352,7 +348,7 @@ namespace SoltaRia.AEM.Domain
             // Ten characters with optional single hyphens or spaces between them; the last may be
             // a Latin or Cyrillic X. Each hit that passes CheckISBN10 is stored in its ISBN-13
             // form.
-            var rx = new Regex(@"(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?(\d)[- ]?([0-9xXХ])");
+            var rx = new Regex(Constants.REGEX_ISBN10);
             if (rx.IsMatch(str))
             {
                 var mc = rx.Matches(str);
@@ -370,7 +366,7 @@ namespace SoltaRia.AEM.Domain
             }
             // "978" plus ten more digits. Because matches do not overlap, a number found in
             // ISBN-10 form can also turn up here; Distinct removes the repeat.
-            var rx2 = new Regex(@"(978[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?\d[- ]?)");
+            var rx2 = new Regex(Constants.REGEX_ISBN13);
             if (rx2.IsMatch(str))
             {
                 var mc = rx2.Matches(str);
