@@ -369,7 +369,7 @@ namespace AmazonHelper
         IEnumerable<string> SearchTags(string asin)
         {
             var surl = string.Format(TAGS_HTML, asin, 1);
-            List<string> subjects = new List<string>();
+            List<string> tags = new List<string>();
             var sdata = Downloader.Download(surl, SiteEncoding);
 
             var treg = @"tag=""(.*?)""";
@@ -377,9 +377,9 @@ namespace AmazonHelper
             foreach (System.Text.RegularExpressions.Match match in tagsreg.Matches(sdata))
             {
                 string tag = match.Groups[1].Value;
-                subjects.Add(tag);
+                tags.Add(tag);
             }
-            return subjects.ToArray();
+            return tags.ToArray();
         }
 
         /// <summary>
@@ -392,9 +392,9 @@ namespace AmazonHelper
             var surl = string.Format(AUTHORS_HTML, ASIN, 1);
             var sdata = Downloader.Download(surl, SiteEncoding);
 
-            var treg = @"<img src=""(.*?)"".*?alt=""(.*?)"".*?/>";
-            var tagsreg = new System.Text.RegularExpressions.Regex(treg, System.Text.RegularExpressions.RegexOptions.Singleline);
-            foreach (System.Text.RegularExpressions.Match match in tagsreg.Matches(sdata))
+            var imgreg = @"<img src=""(.*?)"".*?alt=""(.*?)"".*?/>";
+            var imgsreg = new System.Text.RegularExpressions.Regex(imgreg, System.Text.RegularExpressions.RegexOptions.Singleline);
+            foreach (System.Text.RegularExpressions.Match match in imgsreg.Matches(sdata))
             {
                 if (match.Groups.Count > 2)
                 {
@@ -417,8 +417,7 @@ namespace AmazonHelper
         /// </summary>
         void SearchInside(IBaseBookInfo res, string url)
         {
-            var surl = url;
-            var sdata = Downloader.Download(surl, SiteEncoding);
+            var sdata = Downloader.Download(url, SiteEncoding);
             System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex(@"http://.*?/ratings/stars-(\d)-(\d)\.");
             var m = reg.Match(sdata);
             if (m.Success && m.Groups.Count > 2)
@@ -459,11 +458,11 @@ namespace AmazonHelper
                 var pagenumber = mregfront.Groups[1].Value;
                 if (!string.IsNullOrEmpty(partcover))
                 {
-                    System.Text.RegularExpressions.Regex regroost = new System.Text.RegularExpressions.Regex(string.Format(RegCover, pagenumber), System.Text.RegularExpressions.RegexOptions.Multiline);
-                    var mregroost = regroost.Match(partcover);
-                    if (mregroost.Success && mregroost.Groups.Count > 0)
+                    System.Text.RegularExpressions.Regex regcover = new System.Text.RegularExpressions.Regex(string.Format(RegCover, pagenumber), System.Text.RegularExpressions.RegexOptions.Multiline);
+                    var mregcover = regcover.Match(partcover);
+                    if (mregcover.Success && mregcover.Groups.Count > 0)
                     {
-                        var imageUrl = mregroost.Groups[1].Value;
+                        var imageUrl = mregcover.Groups[1].Value;
                         res.LargeImage = imageUrl.StartsWith("http://") ? imageUrl : string.Format("http:{0}", imageUrl);
                     }
                 }
@@ -477,13 +476,13 @@ namespace AmazonHelper
                 var pagenumber = mregback.Groups[1].Value;
                 if (!string.IsNullOrEmpty(partcover))
                 {
-                    System.Text.RegularExpressions.Regex regroost = new System.Text.RegularExpressions.Regex(string.Format(RegCover, pagenumber), System.Text.RegularExpressions.RegexOptions.Multiline);
-                    var mregroost = regroost.Match(partcover);
+                    System.Text.RegularExpressions.Regex regcover = new System.Text.RegularExpressions.Regex(string.Format(RegCover, pagenumber), System.Text.RegularExpressions.RegexOptions.Multiline);
+                    var mregcover = regcover.Match(partcover);
 
-                    if (mregroost.Success && mregroost.Groups.Count > 0)
+                    if (mregcover.Success && mregcover.Groups.Count > 0)
                     {
-                        var imageUrl = mregroost.Groups[1].Value;
-                        res.BackImage = imageUrl.StartsWith("http://") ? imageUrl : string.Format("http:{0}", mregroost.Groups[1].Value);
+                        var imageUrl = mregcover.Groups[1].Value;
+                        res.BackImage = imageUrl.StartsWith("http://") ? imageUrl : string.Format("http:{0}", imageUrl);
                     }
                 }
             }

@@ -53,13 +53,11 @@ namespace AmazonHelper
             catch (System.Threading.ThreadAbortException)
             {
             }
-            catch (WebException webex)
+            catch (WebException)
             {
-                var m = webex.Message;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var m = ex.Message;
             }
             finally
             {
@@ -177,13 +175,11 @@ namespace AmazonHelper
             catch (System.Threading.ThreadAbortException)
             {
             }
-            catch (WebException webex)
+            catch (WebException)
             {
-                var m = webex.Message;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var m = ex.Message;
             }
             finally
             {
